@@ -16,6 +16,7 @@ namespace HideTaskBar.Tests
     {
         const string Backspace = "\x7f", Enter = "\r", Prompt = "before installing!";
         static readonly string Root = FindRoot();
+        static readonly string Sample = Path.Combine(Root, "stubs", "AC_GUIMain.exe.config");
         // The Windows path in Program.cs, which .NET on Linux takes as one file name.
         static readonly string ConfigName = Regex.Match(File.ReadAllText(Path.Combine(Root, "src", "Program.cs")), @"C:\\[^""]*").Value;
 
@@ -39,7 +40,7 @@ namespace HideTaskBar.Tests
         {
             if (withConfig)
             {
-                File.Copy(Path.Combine(Root, "stubs", "AC_GUIMain.exe.config"), ConfigPath);
+                File.Copy(Sample, ConfigPath);
             }
             var info = new ProcessStartInfo("script", new[] { "-qec", $"dotnet '{Path.Combine(AppContext.BaseDirectory, "Program.dll")}'", "/dev/null" })
             {
@@ -137,7 +138,7 @@ namespace HideTaskBar.Tests
             {
                 End(standIn);
             }
-            Assert.Equal(File.ReadAllBytes(Path.Combine(Root, "stubs", "AC_GUIMain.exe.config")), File.ReadAllBytes(ConfigPath));
+            Assert.Equal(File.ReadAllBytes(Sample), File.ReadAllBytes(ConfigPath));
         }
 
         [Fact]
