@@ -132,6 +132,11 @@ namespace HideTaskBar
             foreach (XmlNode node in nodeList)//遍历所有子节点
             {
                 XmlAttributeCollection collectionAttr = node.Attributes;
+                // A comment or text in the section has no attributes and holds no setting.
+                if (collectionAttr == null)
+                {
+                    continue;
+                }
                 foreach (XmlAttribute attr in collectionAttr)
                 {
                     String attrName = attr.Name;

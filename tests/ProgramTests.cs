@@ -123,6 +123,15 @@ namespace HideTaskBar.Tests
         }
 
         [Fact]
+        public void CommentInSettingsSection_SettingsStillSwitched()
+        {
+            File.WriteAllText(ConfigPath, File.ReadAllText(Sample).Replace("<setting ", "<!-- a comment -->\n<setting "));
+            Start(withConfig: false);
+            WaitFor("Installation completed.");
+            AssertSwitched();
+        }
+
+        [Fact]
         public void SoftwareRunning_BackspaceQuitsAndLeavesConfigUnchanged()
         {
             Process standIn = StartStandIn();
