@@ -27,7 +27,7 @@ namespace HideTaskBar
             catch (Exception e)
             {
                
-                    Console.WriteLine(e.Message.ToString());
+                    Console.WriteLine(e.Message);
                     // Waits for any key so the error stays visible; the key only changes the
                     // message printed before the program exits.
                     ConsoleKey k1 = Console.ReadKey(false).Key;
@@ -139,7 +139,6 @@ namespace HideTaskBar
                 }
                 foreach (XmlAttribute attr in collectionAttr)
                 {
-                    String attrName = attr.Name;
                     String attrValue = attr.Value;
                     // Contains rather than equality, so any setting whose attribute value includes
                     // PreventResize is also switched off.
