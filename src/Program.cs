@@ -44,7 +44,7 @@ namespace HideTaskBar
     {
         public bool checkVNAstatus()
         {
-            bool x = false;
+            bool quit = false;
 
             ConsoleKey k;
             Process[] pro = Process.GetProcesses();    //获取已开启的所有进程
@@ -59,7 +59,7 @@ namespace HideTaskBar
                     Console.WriteLine("Press \"Enter\" to retry.\n");
                     Console.WriteLine("Press \"Backspace\" to quit installation.\n");
                     Console.WriteLine("\n\n\n\n\n");
-                    bool flag = false;
+                    bool done = false;
                     do
                     {
                         // Keys other than Enter and Backspace are ignored and the wait repeats.
@@ -67,14 +67,14 @@ namespace HideTaskBar
                         if (k.CompareTo(ConsoleKey.Backspace) == 0)
                         {
                             Console.WriteLine("Exiting installation...\n");
-                            flag = true;
-                            x = true;
+                            done = true;
+                            quit = true;
                             break;
                         }
                         if (k.CompareTo(ConsoleKey.Enter) == 0)
                         {
                             // Rescans all processes; if the software is still running the prompt
-                            // is shown again, otherwise the loop ends with x false so Main goes on
+                            // is shown again, otherwise the loop ends with quit false so Main goes on
                             // to edit the file.
                             if (checkAgain() == true)
                             {
@@ -85,35 +85,35 @@ namespace HideTaskBar
                             }
                             else
                             {
-                                x = false;
-                                flag = true;
+                                quit = false;
+                                done = true;
                                 break;
                             }
                         }
 
-                    } while (flag == false);
-                    if (flag == true)
+                    } while (done == false);
+                    if (done == true)
                     {
                         break;
                     }
                 }
             }
-            return x;
+            return quit;
         }
 
         private bool checkAgain()
         {
-            bool x = false;
+            bool running = false;
             Process[] pro = Process.GetProcesses();    //获取已开启的所有进程
             foreach (Process thisProc in pro)     //遍历所有进程
             {
                 if (thisProc.ProcessName.Contains("AC_GUIMain"))
                 {
-                    x = true;
+                    running = true;
                     break;
                 }
             }
-            return x;
+            return running;
         }
     }
 
